@@ -1,0 +1,44 @@
+namespace ObsaDex.Domain;
+
+public class Category
+{
+    public int Id { get; set; }
+    public string? Name { get; set; }
+    public string? Url { get; set; }
+    public int? ParentId { get; set; }
+    public string? Icon { get; set; }
+    public string? Image { get; set; }
+    public int? DisplayOrder { get; set; }
+    public bool? IsActive { get; set; }
+}
+
+public class Product
+{
+    public int Id { get; set; }
+    public string? Code { get; set; }
+    public string? Name { get; set; }
+    public string? Slug { get; set; }
+    public int? CategoryId { get; set; }
+    public int? VendorId { get; set; }
+    public decimal Price { get; set; }
+    public decimal? OldPrice { get; set; }
+    public string? ImageUrl { get; set; }
+    public string? ImageHoverUrl { get; set; }
+    public string? Badge { get; set; }
+    public double? Rating { get; set; }
+    public int? RatingPercent { get; set; }
+}
+
+public class Vendor
+{
+    public int Id { get; set; }
+    public string? Name { get; set; }
+}
+
+public class ProductImage
+{
+    public int Id { get; set; }
+    public int ProductId { get; set; }
+    public string? Url { get; set; }
+    public bool IsPrimary { get; set; }
+}
