@@ -8,9 +8,9 @@ public static class ProductImageUrlResolver
     public static async Task<Dictionary<int, string?>> GetPrimaryImageUrlsAsync(
         AppReadDbContext context, IEnumerable<int> productIds, CancellationToken cancellationToken)
     {
-        var images = await context.ProductImages.AsNoTracking()
+        return (await context.ProductImages.AsNoTracking()
             .Where(i => i.IsPrimary && productIds.Contains(i.ProductId))
-            .ToListAsync(cancellationToken);
-        return images.DistinctBy(i => i.ProductId).ToDictionary(i => i.ProductId, i => i.Url);
+            .ToListAsync(cancellationToken))
+            .DistinctBy(i => i.ProductId).ToDictionary(i => i.ProductId, i => i.Url);
     }
 }
