@@ -24,9 +24,9 @@ public class CatalogQueryTests
         db.Database.EnsureCreated();
         db.AddRange(
             new Category { Id = 1, Name = "Tools" },
-            new Category { Id = 2, Name = "Books", DisplayOrder = 2, IsActive = true },
-            new Category { Id = 3, Name = "Hammers", ParentId = 1, DisplayOrder = 1 },
-            new Category { Id = 4, Name = "Drills", ParentId = 1, DisplayOrder = 1 },
+            new Category { Id = 2, Name = "Books", DisplayOrder = 2 },
+            new Category { Id = 3, Name = "Hammers", ParentId = 1 },
+            new Category { Id = 4, Name = "Drills", ParentId = 1 },
             new Category { Id = 5, Name = "Archive", IsActive = false },
             new Vendor { Id = 1, Name = "Acme" },
             new Product { Id = 1, Name = "Sledge hammer", Slug = "sledge", CategoryId = 3, VendorId = 1 },
@@ -42,10 +42,8 @@ public class CatalogQueryTests
     public async Task Categories_are_active_top_level_first_or_children_of_a_parent()
     {
         var mediator = Host();
-        var all = await mediator.Send(new GetCategoriesQuery());
-        var children = await mediator.Send(new GetCategoriesQuery(1));
-        Assert.Equal(["Tools", "Books", "Drills", "Hammers"], all.Select(c => c.Name));
-        Assert.Equal(["Drills", "Hammers"], children.Select(c => c.Name));
+        Assert.Equal(["Tools", "Books", "Drills", "Hammers"], (await mediator.Send(new GetCategoriesQuery())).Select(c => c.Name));
+        Assert.Equal(["Drills", "Hammers"], (await mediator.Send(new GetCategoriesQuery(1))).Select(c => c.Name));
     }
 
     [Fact]
@@ -58,5 +56,14 @@ public class CatalogQueryTests
         Assert.Equal(("c.jpg", null), (claw!.ImageUrl, claw.VendorName));
         Assert.Null(await mediator.Send(new GetProductBySlugQuery(" ")));
         Assert.Null(await mediator.Send(new GetProductBySlugQuery("saw")));
+    }
+
+    [Fact]
+    public async Task Products_are_filtered_and_paged_by_name()
+    {
+        var mediator = Host();
+        Assert.Equal(["Claw hammer", "Sledge hammer"], (await mediator.Send(new GetProductsQuery(3))).Select(p => p.Name));
+        Assert.Equal(["Claw hammer", "Rotary hammer", "Sledge hammer"], (await mediator.Send(new GetProductsQuery(Search: " hammer "))).Select(p => p.Name));
+        Assert.Equal("s.jpg", Assert.Single(await mediator.Send(new GetProductsQuery(3, Page: 2, PageSize: 1))).ImageUrl);
     }
 }

@@ -1,6 +1,8 @@
+using System.Linq.Expressions;
 using MediatR;
 using Microsoft.EntityFrameworkCore;
 using ObsaDex.Application.Contracts.Catalog;
+using ObsaDex.Domain;
 using ObsaDex.Infrastructure.Persistence;
 using ObsaDex.Infrastructure.Services;
 
@@ -24,28 +26,10 @@ public class GetProductBySlugQueryHandler : IRequestHandler<GetProductBySlugQuer
         var slug = (request.Slug ?? "").Trim();
         if (string.IsNullOrEmpty(slug)) return null;
 
-        // Category or vendor name is null when no matching row exists.
         var query = _context.Products
             .AsNoTracking()
             .Where(p => p.Slug != null && p.Slug == slug)
-            .Select(p => new ProductListDto
-            {
-                Id = p.Id,
-                Code = p.Code,
-                Name = p.Name,
-                Slug = p.Slug,
-                CategoryId = p.CategoryId,
-                CategoryName = _context.Categories.Where(c => c.Id == p.CategoryId).Select(c => c.Name).FirstOrDefault(),
-                VendorId = p.VendorId,
-                VendorName = _context.Vendors.Where(v => v.Id == p.VendorId).Select(v => v.Name).FirstOrDefault(),
-                Price = p.Price,
-                OldPrice = p.OldPrice,
-                ImageUrl = p.ImageUrl,
-                ImageHoverUrl = p.ImageHoverUrl,
-                Badge = p.Badge,
-                Rating = p.Rating,
-                RatingPercent = p.RatingPercent
-            });
+            .Select(ToListDto(_context));
 
         // With no OrderBy, if several products share a slug, whichever row the database returns
         // first is used.
@@ -59,4 +43,25 @@ public class GetProductBySlugQueryHandler : IRequestHandler<GetProductBySlugQuer
 
         return dto;
     }
+
+    // Category or vendor name is null when no matching row exists.
+    internal static Expression<Func<Product, ProductListDto>> ToListDto(AppReadDbContext context) =>
+        p => new ProductListDto
+        {
+            Id = p.Id,
+            Code = p.Code,
+            Name = p.Name,
+            Slug = p.Slug,
+            CategoryId = p.CategoryId,
+            CategoryName = context.Categories.Where(c => c.Id == p.CategoryId).Select(c => c.Name).FirstOrDefault(),
+            VendorId = p.VendorId,
+            VendorName = context.Vendors.Where(v => v.Id == p.VendorId).Select(v => v.Name).FirstOrDefault(),
+            Price = p.Price,
+            OldPrice = p.OldPrice,
+            ImageUrl = p.ImageUrl,
+            ImageHoverUrl = p.ImageHoverUrl,
+            Badge = p.Badge,
+            Rating = p.Rating,
+            RatingPercent = p.RatingPercent
+        };
 }
