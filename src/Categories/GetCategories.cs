@@ -6,7 +6,6 @@ using ObsaDex.Domain;
 
 namespace ObsaDex.Module.Catalog.Categories;
 
-// ReadDbContext Fast Read — AsNoTracking pattern
 public record GetCategoriesQuery(int? ParentId = null) : IRequest<IReadOnlyList<CategoryDto>>;
 
 public class GetCategoriesQueryHandler(AppReadDbContext context)
