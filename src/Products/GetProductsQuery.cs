@@ -1,6 +1,5 @@
 using MediatR;
 using ObsaDex.Application.Contracts.Catalog;
-using ObsaDex.Infrastructure;
 using Microsoft.EntityFrameworkCore;
 using ObsaDex.Infrastructure.Persistence;
 using ObsaDex.Infrastructure.Services;
